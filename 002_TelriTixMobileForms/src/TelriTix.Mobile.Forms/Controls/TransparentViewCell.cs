@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace TelriTix.Mobile.Forms.Controls
+{
+    public class TransparentViewCell : ViewCell
+    {
+    }
+}

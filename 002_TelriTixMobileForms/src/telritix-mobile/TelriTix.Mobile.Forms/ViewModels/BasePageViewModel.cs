@@ -1,0 +1,11 @@
+using Toolbox.Portable.Mvvm;
+
+namespace TelriTix.Mobile.Forms.ViewModels
+{
+    public class BasePageViewModel : BaseViewModel
+    {
+        public BasePageViewModel()
+        {
+        }
+    }
+}
