@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Toolbox.Portable.Infrastructure;
 using TelriTix.Mobile.Common.Models;
 using TelriTix.Mobile.Common.Services.Interfaces;
-using Toolbox.Portable;
 using Toolbox.Portable.Services;
 using Xamarin.Forms;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Toolbox.Portable.Infrastructure;
-using TelriTix.Mobile.Common.Helpers;
 using TelriTix.Mobile.Common.Models;
 using TelriTix.Mobile.Common.Services.Interfaces;
 using Toolbox.Portable.Services;

@@ -40,7 +40,7 @@ namespace TelriTix.Mobile.Forms.Views
             Task.Run(async () =>
             {
                 var fileDownloadService = ServiceContainer.Resolve<IFileDownloadService>(false);
-                await fileDownloadService.FileDownload("https://my-api.example/api/sync");
+                await fileDownloadService.FileDownload(App.SyncUrl);
 
                 _settingsService.DataUpdated = true;
                 Device.BeginInvokeOnMainThread(() =>
@@ -74,6 +74,7 @@ namespace TelriTix.Mobile.Forms.Views
                 BindingContext = ViewModel;
 
                 this.homePage.Title = ViewModel.GetTitle();
+                HomePageBackGround.SetBinding(Image.SourceProperty, "BackgroundImage");
 
                 FavouritesList.SetBinding(ListView.ItemsSourceProperty, "GroupedList");
                 FavouritesList.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");

@@ -69,7 +69,7 @@ namespace TelriTix.Mobile.Forms.Views
                 ProgressLabel.Text = "Syncing Data";
                 System.Threading.Tasks.Task.Run(async () =>
                 {
-                    await ServiceContainer.Resolve<IFileDownloadService>(false).FileDownload("https://api.example/api/sync");
+                    await ServiceContainer.Resolve<IFileDownloadService>(false).FileDownload(App.SyncUrl);
                     _settingsService.DataUpdated = true;
                     Device.BeginInvokeOnMainThread(Refresh);
                 });

@@ -20,6 +20,9 @@ namespace TelriTix.Mobile.Forms.Views
 
             _fileDownloadService = ServiceContainer.Resolve<IFileDownloadService>();
             _settingsService = ServiceContainer.Resolve<ISettingsService>();
+
+            BackgroundImage.Source = _settingsService.BackgroundImage;
+            LogoImage.Source = _settingsService.LogoImage;
         }
 
         protected override async void OnAppearing()
@@ -28,14 +31,14 @@ namespace TelriTix.Mobile.Forms.Views
 
             if (CrossConnectivity.Current.IsConnected)
             {
-                await _fileDownloadService.FileDownload("https://sync-api.example/api/sync");
+                await _fileDownloadService.FileDownload(App.SyncUrl);
             }
             else
             {
                 await Task.Delay(200);
             }
 
-            Application.Current.MainPage = new MainPage();
+            Application.Current.MainPage = new MainPage { IsPresented = _settingsService.OpenMenuOnLaunch };
         }
     }
 }

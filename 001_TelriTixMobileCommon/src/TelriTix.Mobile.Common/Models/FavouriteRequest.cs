@@ -1,0 +1,6 @@
+namespace TelriTix.Mobile.Common.Models
+{
+    public class FavouriteRequest
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TelriTix.Mobile.Common.Repositories.Interfaces
+{
+    public interface IRepositoryManager
+    {
+    }
+}

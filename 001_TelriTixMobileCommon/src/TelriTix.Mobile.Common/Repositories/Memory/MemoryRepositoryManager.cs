@@ -1,0 +1,8 @@
+using TelriTix.Mobile.Common.Repositories.Interfaces;
+
+namespace TelriTix.Mobile.Common.Repositories.Memory
+{
+    public class MemoryRepositoryManager : IRepositoryManager
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelriTix.Mobile.Common.Services.Interfaces
+{
+    public interface IFileZipService
+    {
+        bool Unzip(string ziplocation);
+    }
+}

@@ -1,0 +1,9 @@
+using TelriTix.Mobile.Common.Models;
+
+namespace TelriTix.Mobile.Common.Services.Interfaces
+{
+    public interface ISplashService
+    {
+        Splash GetSplashDataAsync(string countryName);
+    }
+}

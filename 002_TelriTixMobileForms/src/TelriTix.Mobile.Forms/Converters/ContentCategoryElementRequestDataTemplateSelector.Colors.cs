@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace TelriTix.Mobile.Forms.Converters
+{
+    public partial class ContentCategoryElementRequestDataTemplateSelector
+    {
+        public Color ColorOfText { get; set; }
+    }
+}
