@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Plugin.Connectivity;
+using TelriTix.Mobile.Common.Services.Impl;
 using TelriTix.Mobile.Common.Services.Interfaces;
 using TelriTix.Mobile.Forms;
+using TelriTix.Mobile.Forms.Views;
 using TelriTix.Mobile.Host;
 using Toolbox.Portable.Infrastructure;
 using Xamarin.Forms;
@@ -45,11 +48,23 @@ namespace TelriTix.Mobile.Tests
 
         public void Until(Func<bool> condition) => Assert.True(Xamarin.Forms.Forms.RunUntil(condition, TimeSpan.FromSeconds(10)), "timed out");
 
-        /// <summary>the text of each label in the list's rows, one string per row</summary>
-        public static string[] Rows(ListView list) => list.TemplatedItems.Select(cell => string.Join("|", Labels(((ViewCell)cell).View))).ToArray();
+        /// <summary>starts the app with a country and persona saved and waits for Home's first sync</summary>
+        public MainPage StartSignedIn()
+        {
+            var settings = new SettingsService { Country = "United Kingdom", Persona = "Student" };
+            var mainPage = Start<MainPage>();
+            Until(() => settings.DataUpdated && mainPage.IsEnabled);
+            return mainPage;
+        }
 
-        private static string[] Labels(View view) => view is Layout<View> layout ? layout.Children.SelectMany(Labels).ToArray()
-                                                   : view is Label label ? new[] { label.Text } : new string[0];
+        /// <summary>the page shown in MainPage's Detail</summary>
+        public T Detail<T>() where T : Page => (T)((NavigationPage)((MasterDetailPage)MainPage).Detail).CurrentPage;
+
+        public static IEnumerable<T> Views<T>(View view) => (view is T found ? new[] { found } : new T[0])
+            .Concat(view is Layout<View> layout ? layout.Children.SelectMany(Views<T>) : new T[0]);
+
+        /// <summary>what each row of a list shows: the text of its last label</summary>
+        public static string[] Rows(ListView list) => list.TemplatedItems.Select(cell => Views<Label>(((ViewCell)cell).View).Last().Text).ToArray();
 
         public override void Dispose()
         {

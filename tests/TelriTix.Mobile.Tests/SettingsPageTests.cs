@@ -15,7 +15,7 @@ namespace TelriTix.Mobile.Tests
         public void FirstRun_ChoosesCountryAndPersona_BeforeHomeOpens()
         {
             var mainPage = Start<MainPage>();
-            var settingsPage = (SettingsPage)((NavigationPage)mainPage.Detail).CurrentPage;
+            var settingsPage = Detail<SettingsPage>();
             var locations = settingsPage.FindByName<ListView>("LocationList");
             var personae = settingsPage.FindByName<ListView>("PersonaList");
             Until(() => !settingsPage.FindByName<ActivityIndicator>("ActivityIndicator").IsRunning);
@@ -45,7 +45,7 @@ namespace TelriTix.Mobile.Tests
 
             Assert.Equal("Student", Settings.Persona);
             Until(() => MainPage != mainPage);
-            Assert.IsType<HomeDetailsPage>(((NavigationPage)((MasterDetailPage)MainPage).Detail).CurrentPage);
+            Assert.IsType<HomeDetailsPage>(Detail<Page>());
         }
 
         [Fact]
@@ -61,7 +61,7 @@ namespace TelriTix.Mobile.Tests
             mainPage.FindByName<Button>("SettingsButton").SendClicked();
             Until(() => settings.DataUpdated && Rows(menu).Length > 0);
 
-            var settingsPage = (SettingsPage)((NavigationPage)mainPage.Detail).CurrentPage;
+            var settingsPage = Detail<SettingsPage>();
             Until(() => !settingsPage.FindByName<Label>("ProgressLabel").IsVisible);
             Assert.Equal(new[] { "United Kingdom", "France" }, Rows(settingsPage.FindByName<ListView>("LocationList")));
             Assert.Equal(new[] { "Campus Life", "Travel Info", "Help Desk" }, Rows(menu));

@@ -41,7 +41,7 @@ namespace TelriTix.Mobile.Tests
 
             Assert.Empty(Directory.GetFiles(SyncData));
             Assert.Empty(Settings.SyncTime);
-            var settingsPage = (SettingsPage)((NavigationPage)mainPage.Detail).CurrentPage;
+            var settingsPage = Detail<SettingsPage>();
             Assert.Equal("No Connection!", settingsPage.FindByName<Label>("ProgressLabel").Text);
         }
     }
