@@ -57,6 +57,8 @@ namespace TelriTix.Mobile.Tests
             return mainPage;
         }
 
+        public static Color Resource(string key) => (Color)Application.Current.Resources[key];
+
         /// <summary>the page shown in MainPage's Detail</summary>
         public T Detail<T>() where T : Page => (T)((NavigationPage)((MasterDetailPage)MainPage).Detail).CurrentPage;
 

@@ -8,8 +8,6 @@ namespace TelriTix.Mobile.Tests
 {
     public class HomePageTests : AppSession
     {
-        private static Color Resource(string key) => (Color)Application.Current.Resources[key];
-
         private static Color[] Hearts(ListView list) => list.TemplatedItems.Select(cell => Views<Button>(((ViewCell)cell).View).Single().TextColor).ToArray();
 
         [Fact]

@@ -26,10 +26,10 @@ namespace TelriTix.Mobile.Tests
             Assert.Equal(Color.FromHex("#FF8800"), ((NavigationPage)mainPage.Detail).BarBackgroundColor);
 
             mainPage.FindByName<Button>("SettingsButton").SendClicked();
-            Until(() => Detail<Page>() is SettingsPage);
+            Until(() => Detail<Page>() is SettingsPage settingsPage && !settingsPage.FindByName<ActivityIndicator>("ActivityIndicator").IsRunning);
             mainPage.FindByName<Button>("HomeButton").SendClicked();
             Until(() => Detail<Page>() is HomeDetailsPage);
-            Assert.Equal((Color)Application.Current.Resources["HeadingTextColor"], ((NavigationPage)mainPage.Detail).BarBackgroundColor);
+            Assert.Equal(Resource("HeadingTextColor"), ((NavigationPage)mainPage.Detail).BarBackgroundColor);
         }
 
         [Fact]

@@ -9,8 +9,6 @@ namespace TelriTix.Mobile.Tests
 {
     public class SettingsPageTests : AppSession
     {
-        private static Color Resource(string key) => (Color)Application.Current.Resources[key];
-
         [Fact]
         public void FirstRun_ChoosesCountryAndPersona_BeforeHomeOpens()
         {

@@ -14,7 +14,7 @@ namespace TelriTix.Mobile.Tests
         {
             new SettingsService().Country = "United Kingdom";
 
-            Start<MainPage>();
+            var mainPage = Start<MainPage>();
 
             Assert.True(Screen.IndexOf("Page: StartupPage") < Screen.IndexOf("Page: HomeDetailsPage"));
             Assert.True(File.Exists(Path.Combine(SyncData, "Images", "campus.png")));
@@ -23,7 +23,7 @@ namespace TelriTix.Mobile.Tests
             Assert.True(Settings.OpenMenuOnBackNavigation);
             var syncTime = Settings.SyncTime;
             Assert.NotEmpty(syncTime);
-            Until(() => Settings.DataUpdated);
+            Until(() => Settings.DataUpdated && mainPage.IsEnabled);
 
             Write("Personae.json", "[]");
             Start<MainPage>();
