@@ -21,7 +21,9 @@ namespace TelriTix.Mobile.Tests
         {
             var mainPage = StartSignedIn();
 
-            Assert.Equal(new[] { "Campus Life", "Travel Info", "Help Desk" }, Rows(mainPage.FindByName<ListView>("NavigationDrawerList")));
+            var menu = mainPage.FindByName<ListView>("NavigationDrawerList");
+            Assert.Equal(new[] { "Campus Life", "Travel Info", "Help Desk" }, Rows(menu));
+            Assert.Equal(Color.FromHex("#3366CC"), Views<BoxView>(((ViewCell)menu.TemplatedItems[0]).View).Single().Color);
             OpenCategory(mainPage, "Travel Info");
             Assert.Equal(Color.FromHex("#FF8800"), ((NavigationPage)mainPage.Detail).BarBackgroundColor);
 
