@@ -13,7 +13,6 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         IReadOnlyList<Page> NavigationStack { get; }
-        Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
     }
@@ -132,7 +131,6 @@ namespace Xamarin.Forms
                 Host ?? throw new InvalidOperationException("Navigation is only supported inside a NavigationPage.");
 
             public IReadOnlyList<Page> NavigationStack => Host?.NavigationStack ?? new[] { _page };
-            public Task PushAsync(Page page) => RequiredHost.PushAsync(page);
             public Task PushAsync(Page page, bool animated) => RequiredHost.PushAsync(page, animated);
             public Task<Page> PopAsync() => RequiredHost.PopAsync();
         }
@@ -165,7 +163,7 @@ namespace Xamarin.Forms
 
         public NavigationPage(Page root)
         {
-            PushAsync(root);
+            PushAsync(root, false);
         }
 
         public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
@@ -176,8 +174,6 @@ namespace Xamarin.Forms
         internal override IEnumerable<Page> ShownChildren => new[] { CurrentPage };
 
         internal override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(_stack);
-
-        public Task PushAsync(Page page) => PushAsync(page, true);
 
         public Task PushAsync(Page page, bool animated)
         {
@@ -378,8 +374,6 @@ namespace Xamarin.Forms
                 }
             }
         }
-
-        public static void RunFor(TimeSpan time) => RunUntil(() => false, time);
 
         private static MainThreadQueue CheckMainThread()
         {
