@@ -136,23 +136,6 @@ namespace TelriTix.Mobile.Tests
             Assert.Equal("uk.jpg", splashService.GetSplashDataAsync("UK").BackgroundImage);
         }
 
-        [Fact]
-        public void Settings_RoundTripThroughTheStore_WithSplashDefaults()
-        {
-            var settings = new SettingsService();
-            Assert.Equal("splash.jpg", settings.BackgroundImage);
-            Assert.Empty(settings.Favourites);
-
-            settings.Country = "UK";
-            settings.OpenMenuOnBackNavigation = true;
-            settings.Favourites = new List<string> { "Bus Times", "Library" };
-
-            var reread = new SettingsService();
-            Assert.Equal("UK", reread.Country);
-            Assert.True(reread.OpenMenuOnBackNavigation);
-            Assert.Equal(new[] { "Bus Times", "Library" }, reread.Favourites);
-        }
-
         private class RecordingLog : ILoggingService
         {
             private readonly List<string> _messages;

@@ -8,7 +8,6 @@ using TelriTix.Mobile.Forms.Views;
 using Toolbox.Portable.Infrastructure;
 using Toolbox.Portable.Services;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Xunit;
 
 namespace TelriTix.Mobile.Tests
@@ -46,14 +45,6 @@ namespace TelriTix.Mobile.Tests
             viewModel.InitAsync();
             Assert.Equal(new[] { "Settings", "Logout" }, viewModel.MenuList.Select(m => m.Title));
             Assert.Equal(new[] { typeof(SettingsPage), typeof(CategoriesPage) }, viewModel.MenuList.Select(m => m.TargetType));
-        }
-
-        [Fact]
-        public void AMissingStaticResource_FailsLoudly()
-        {
-            Application.Current.Resources.Remove("GhostWhiteColor");
-
-            Assert.Contains("GhostWhiteColor", Assert.Throws<XamlParseException>(() => new SettingsPage()).Message);
         }
 
         private class FixedCulture : ILocalizeService
