@@ -87,6 +87,16 @@ namespace Xamarin.Forms
             }
         }
 
+        // While shown, a page put in another's place makes the old one disappear and the new one appear.
+        internal static void Replace(Page old, Page value, bool shown)
+        {
+            if (shown && !ReferenceEquals(old, value))
+            {
+                old?.SendDisappearing();
+                value?.SendAppearing();
+            }
+        }
+
         internal void SendDisappearing()
         {
             if (!IsShown)
@@ -249,11 +259,7 @@ namespace Xamarin.Forms
                 var old = _detail;
                 _detail = value;
                 Adopt(value);
-                if (IsShown && !ReferenceEquals(old, value))
-                {
-                    old?.SendDisappearing();
-                    value?.SendAppearing();
-                }
+                Replace(old, value, IsShown);
             }
         }
 
@@ -287,11 +293,7 @@ namespace Xamarin.Forms
                 var old = _mainPage;
                 _mainPage = value;
                 Adopt(value);
-                if (IsLoaded && !ReferenceEquals(old, value))
-                {
-                    old?.SendDisappearing();
-                    value?.SendAppearing();
-                }
+                Page.Replace(old, value, IsLoaded);
             }
         }
 
