@@ -96,6 +96,9 @@ namespace TelriTix.Mobile.Tests
             Assert.Equal(new[] { "Train Times", "Bus Times" }, Names(service.GetContentCategoryElementsAsync(travel, "UK", "Student")));
             Assert.Empty(service.GetContentCategoryElementsAsync(travel, "FR", "Student"));
             Assert.Empty(service.GetContentCategoryElementsAsync(travel, "UK", "Staff"));
+
+            Write("ContentElement.json", "[" + Element("Tram Stops", "Travel Info", Live, 1) + "]");
+            Assert.Equal(new[] { "Tram Stops" }, Names(service.GetContentCategoryElementsAsync(travel, "UK", "Student")));
         }
 
         [Fact]

@@ -10,11 +10,16 @@ namespace TelriTix.Mobile.Tests
     public class StartupTests : AppSession
     {
         [Fact]
-        public void Start_SyncsAndAppliesTheSplash_ThenALaterSyncGets304AndKeepsTheData()
+        public void Start_SyncsAndAppliesTheSplash_FetchesAgainAfterAFailedUnzip_ThenALaterSyncGets304AndKeepsTheData()
         {
             new SettingsService().Country = "United Kingdom";
-
+            var blocked = Directory.CreateDirectory(Path.Combine(SyncData, "Splash.json"));
             var mainPage = Start<MainPage>();
+            Until(() => Settings.DataUpdated && mainPage.IsEnabled);
+            Assert.Empty(Settings.SyncTime);
+            blocked.Delete();
+
+            mainPage = Start<MainPage>();
 
             Assert.True(Screen.IndexOf("Page: StartupPage") < Screen.IndexOf("Page: HomeDetailsPage"));
             Assert.True(File.Exists(Path.Combine(SyncData, "Images", "campus.png")));

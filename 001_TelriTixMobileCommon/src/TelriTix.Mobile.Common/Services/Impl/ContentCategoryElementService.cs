@@ -18,7 +18,7 @@ namespace TelriTix.Mobile.Common.Services.Impl
             var path = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SyncData"), "ContentElement.json");
             var s = File.ReadAllText(path);
             return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(s)
-                               .Where(x => x.Category.ToLower() == contentCategory.Nickname.Replace(" ", "_").ToLower()
+                               .Where(x => x.Category.Replace(" ", "_").ToLower() == contentCategory.Nickname.Replace(" ", "_").ToLower()
                                            && x.Countries.Contains(country)
                                            && x.Personae.Contains(persona)
                                            && x.EndDate > DateTime.Today

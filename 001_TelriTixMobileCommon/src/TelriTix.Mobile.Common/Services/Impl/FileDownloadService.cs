@@ -89,7 +89,8 @@ namespace TelriTix.Mobile.Common.Services.Impl
                     _fileStorageService.DeleteFile(LocalFilePath);
                 }
                 _fileStorageService.SaveFile(file, LocalFilePath);
-                _fileZipService.Unzip(LocalFilePath);
+                if (!_fileZipService.Unzip(LocalFilePath))
+                    return; // keep the old sync time, so the next sync fetches the data again
                 _settingsService.SyncTime = DateTime.UtcNow.ToString("O"); // UTC ISO 8601
                 
                 UpdateSplashData();
