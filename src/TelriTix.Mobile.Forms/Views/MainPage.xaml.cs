@@ -57,18 +57,18 @@ namespace TelriTix.Mobile.Forms.Views
 
         void SettingsButton_Clicked(object sender, EventArgs e)
         {
-            new NagigationHelper().NavigateToSettingsAsync();
+            new NavigationHelper().NavigateToSettingsAsync();
         }
 
         void HomeButton_Clicked(object sender, EventArgs e)
         {
-            new NagigationHelper().NavigateToHomeAsync();
+            new NavigationHelper().NavigateToHomeAsync();
         }
 
         private void NavigationDrawerList_OnItemTapped(object sender, ItemTappedEventArgs e)
         {
             var item = e.Item as ContentCategoryRequest;
-            new NagigationHelper().NavigateToCategoryAsync(item.ContentCategory);
+            new NavigationHelper().NavigateToCategoryAsync(item.ContentCategory);
         }
 
         ~MainPage()
@@ -76,7 +76,7 @@ namespace TelriTix.Mobile.Forms.Views
             NavigationDrawerList.ItemTapped -= NavigationDrawerList_OnItemTapped;
         }
         
-        class NagigationHelper
+        class NavigationHelper
         {
             public Task NavigateToHomeAsync()
             {
