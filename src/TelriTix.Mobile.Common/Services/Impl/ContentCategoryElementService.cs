@@ -16,8 +16,8 @@ namespace TelriTix.Mobile.Common.Services.Impl
              ,string persona)
         {
             var path = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SyncData"), "ContentElement.json");
-            var s = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(s)
+            var sContentElement = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
                                .Where(x => x.Category.Replace(" ", "_").ToLower() == contentCategory.Nickname.Replace(" ", "_").ToLower()
                                            && x.Countries.Contains(country)
                                            && x.Personae.Contains(persona)
@@ -30,8 +30,8 @@ namespace TelriTix.Mobile.Common.Services.Impl
         public List<ContentCategoryElement> GetPopularElementsAsync(string country, string persona)
         {
             var path = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SyncData"), "ContentElement.json");
-            var s = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(s)
+            var sContentElement = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
                               .Where(x => x.IsPopular
                                           && x.Countries.Contains(country)
                                           && x.Personae.Contains(persona)
@@ -44,8 +44,8 @@ namespace TelriTix.Mobile.Common.Services.Impl
                                                                                 , string persona)
         {
             var path = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SyncData"), "ContentElement.json");
-            var s = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(s)
+            var sContentElement = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
                   .Where(x => namesList.Contains(x.Name)
                               && x.Countries.Contains(country)
                               && x.Personae.Contains(persona)
@@ -57,8 +57,8 @@ namespace TelriTix.Mobile.Common.Services.Impl
                                                                     , string persona)
         {
             var path = Path.Combine(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SyncData"), "ContentElement.json");
-            var s = File.ReadAllText(path);
-            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(s)
+            var sContentElement = File.ReadAllText(path);
+            return JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
               .Where(x => 
                           x.Countries.Contains(country)
                           && x.Personae.Contains(persona)

@@ -20,10 +20,10 @@ namespace TelriTix.Mobile.Common.Services.Impl
             string sCountries = File.ReadAllText(pathCountries);
             string sContentElement = File.ReadAllText(pathContentElement);
             var jsonResult = JsonConvert.DeserializeObject<List<Country>>(sCountries);
-            var jsonResult2 = JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
+            var contentElement = JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
                                             .Where(x => x.StartDate <= DateTime.Today
                                                     && x.EndDate > DateTime.Today);
-            var filteredElements = jsonResult2
+            var filteredElements = contentElement
                                         .SelectMany(c => c.Countries)
                                         .Distinct()
                                         .ToList();

@@ -46,16 +46,16 @@ namespace TelriTix.Mobile.Common.Services.Impl
         {
             try
             {
-                var httpClient = new WebClient();
+                var webClient = new WebClient();
 
-                httpClient.DownloadDataCompleted += OnWebClientOnDownloadDataCompleted;
+                webClient.DownloadDataCompleted += OnWebClientOnDownloadDataCompleted;
 
-                var lastSyncTime = url;
+                var syncUrl = url;
                 if (!string.IsNullOrEmpty(_settingsService.SyncTime))
                 {
-                    lastSyncTime = url + "/" + _settingsService.SyncTime;
+                    syncUrl = url + "/" + _settingsService.SyncTime;
                 }
-                await httpClient.DownloadDataTaskAsync(new Uri(lastSyncTime));
+                await webClient.DownloadDataTaskAsync(new Uri(syncUrl));
                 return true;
             }
             catch (Exception ex)

@@ -14,16 +14,16 @@ namespace TelriTix.Mobile.Common.Services.Impl
         public List<Persona> GetPersonasAsync(string country)
         {
             var dirSyncData = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "SyncData");
-            var pathCountries = Path.Combine(dirSyncData, "Personae.json");
+            var pathPersonae = Path.Combine(dirSyncData, "Personae.json");
             var pathContentElement = Path.Combine(dirSyncData, "ContentElement.json");
-            string sPersonae = File.ReadAllText(pathCountries);
+            string sPersonae = File.ReadAllText(pathPersonae);
             string sContentElement = File.ReadAllText(pathContentElement);
             var jsonResult = JsonConvert.DeserializeObject<List<Persona>>(sPersonae);
-            var jsonResult2 = JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
+            var contentElement = JsonConvert.DeserializeObject<List<ContentCategoryElement>>(sContentElement)
                                             .Where(x =>x.Countries.Contains(country) 
                                                     && x.StartDate <= DateTime.Today
                                                     && x.EndDate > DateTime.Today);
-            var filteredElements = jsonResult2.Where(c => c.Countries.Contains(country))
+            var filteredElements = contentElement.Where(c => c.Countries.Contains(country))
                                                 .SelectMany(c => c.Personae)
                                                 .Distinct()
                                                 .ToList();

@@ -14,14 +14,14 @@ namespace TelriTix.Mobile.Common.Services.Impl
         {
             var splash = ReadDataFromFile("Splash.json", Splash.Default);
 
-            var backgroundImage = GetBackgoundImageForCountry(countryName);
+            var backgroundImage = GetBackgroundImageForCountry(countryName);
             if (!string.IsNullOrEmpty(backgroundImage))
                 splash.BackgroundImage = backgroundImage;
 
             return splash;
         }
 
-        private string GetBackgoundImageForCountry(string countryName)
+        private string GetBackgroundImageForCountry(string countryName)
         {
             var countries = ReadDataFromFile<List<Country>>("Countries.json", new List<Country>());
 
