@@ -23,14 +23,14 @@ namespace TelriTix.Mobile.Forms.ViewModels
             _launchAppService = ServiceContainer.Resolve<ILaunchAppService>();
             _contentCategoryElementRequests = new ObservableCollection<ContentCategoryElementRequest>();
             Country = _settingsService.Country;
-            Personae = _settingsService.Persona;
+            Persona = _settingsService.Persona;
         }
 
         public ContentCategory ContentCategory { get; set; }
 
         public string Country { get; }
         
-        public string Personae { get;  }
+        public string Persona { get;  }
 
         public Command RefreshCommand
         {
@@ -67,8 +67,8 @@ namespace TelriTix.Mobile.Forms.ViewModels
 
         public async Task LoadDataAsync(ContentCategory contentCategory)
         {
-            var ccers = _contentCategoryElementService.GetContentCategoryElementsAsync(contentCategory, Country, Personae);
-            var list = ccers.Select(c =>
+            var contentCategoryElements = _contentCategoryElementService.GetContentCategoryElementsAsync(contentCategory, Country, Persona);
+            var list = contentCategoryElements.Select(c =>
             {
                 return new ContentCategoryElementRequest { ContentCategoryElement = c };
             });

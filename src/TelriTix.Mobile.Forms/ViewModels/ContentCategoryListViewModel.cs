@@ -16,7 +16,7 @@ namespace TelriTix.Mobile.Forms.ViewModels
         private ISettingsService _settingsService = ServiceContainer.Resolve<ISettingsService>();
         
         public string Country;
-        public string Personae;
+        public string Persona;
         
         public Command RefreshCommand
         {
@@ -29,7 +29,7 @@ namespace TelriTix.Mobile.Forms.ViewModels
         public ContentCategoryListViewModel()
         {
             Country = _settingsService.Country;
-            Personae = _settingsService.Persona;
+            Persona = _settingsService.Persona;
         }
 
         public ObservableCollection<ContentCategoryRequest> ContentCategoryRequests
@@ -62,8 +62,8 @@ namespace TelriTix.Mobile.Forms.ViewModels
 
         private async Task LoadDataAsync()
         {
-            var ccs = await _contentCategoryService.GetContentCategoriesAsync(Country, Personae);
-            ContentCategoryRequests = new ObservableCollection<ContentCategoryRequest>(ccs.Select(c =>
+            var contentCategories = await _contentCategoryService.GetContentCategoriesAsync(Country, Persona);
+            ContentCategoryRequests = new ObservableCollection<ContentCategoryRequest>(contentCategories.Select(c =>
                 new ContentCategoryRequest { ContentCategory = c }));
         }
     }

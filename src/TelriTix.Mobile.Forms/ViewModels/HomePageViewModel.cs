@@ -28,7 +28,7 @@ namespace TelriTix.Mobile.Forms.ViewModels
         }
 
         public string Country => _settingsService.Country;
-        public string Personae => _settingsService.Persona;
+        public string Persona => _settingsService.Persona;
         public string BackgroundImage => _settingsService.BackgroundImage;
         
         public bool IsSyncing
@@ -109,12 +109,12 @@ namespace TelriTix.Mobile.Forms.ViewModels
         public string GetTitle()
         {
             var country = _settingsService.Country;
-            var personae = _settingsService.Persona;
+            var persona = _settingsService.Persona;
 
             if (string.IsNullOrEmpty(country))
                 return "";
 
-            if (!string.IsNullOrEmpty(personae)) return $"{country} - {personae}";
+            if (!string.IsNullOrEmpty(persona)) return $"{country} - {persona}";
 
             return country;
         }

@@ -80,7 +80,7 @@ namespace TelriTix.Mobile.Forms.Views
             var contentCategoryElementRequest = e.Item as ContentCategoryElementRequest;
             var contentCategoryElement = contentCategoryElementRequest.ContentCategoryElement;
 
-            Telemetry.Track(contentCategoryElement, ViewModel.Country, ViewModel.Personae);
+            Telemetry.Track(contentCategoryElement, ViewModel.Country, ViewModel.Persona);
 
             switch (contentCategoryElement.LinkType)
             {

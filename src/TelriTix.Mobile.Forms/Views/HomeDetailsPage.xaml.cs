@@ -105,7 +105,7 @@ namespace TelriTix.Mobile.Forms.Views
         {
             var element = ((ContentCategoryElementRequest)e.Item).ContentCategoryElement;
 
-            Telemetry.Track(element, ViewModel.Country, ViewModel.Personae);
+            Telemetry.Track(element, ViewModel.Country, ViewModel.Persona);
 
             switch (element.LinkType)
             {

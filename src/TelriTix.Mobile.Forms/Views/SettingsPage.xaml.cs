@@ -97,7 +97,7 @@ namespace TelriTix.Mobile.Forms.Views
             if (Application.Current.MainPage.BindingContext == null) return;
             var vm = ((ContentCategoryListViewModel) Application.Current.MainPage.BindingContext);
             vm.Country = _settingsService.Country;
-            vm.Personae = _settingsService.Persona;
+            vm.Persona = _settingsService.Persona;
             vm.InitAsync();
         }
 
@@ -117,7 +117,7 @@ namespace TelriTix.Mobile.Forms.Views
 
             if (Application.Current.MainPage.BindingContext == null) return;
             var vm = ((ContentCategoryListViewModel) Application.Current.MainPage.BindingContext);
-            vm.Personae = e.SelectedItem.ToString();
+            vm.Persona = e.SelectedItem.ToString();
             vm.InitAsync();
         }
     }
