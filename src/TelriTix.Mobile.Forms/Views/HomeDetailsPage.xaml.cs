@@ -96,7 +96,7 @@ namespace TelriTix.Mobile.Forms.Views
             }
         }
 
-        async void Text_Completed(object sender, TextChangedEventArgs e)
+        async void SearchEntry_OnTextChanged(object sender, TextChangedEventArgs e)
         {
             ViewModel.Search(e.NewTextValue);
         }
