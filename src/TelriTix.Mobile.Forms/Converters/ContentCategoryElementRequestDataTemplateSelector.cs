@@ -61,7 +61,7 @@ namespace TelriTix.Mobile.Forms.Converters
                 stackLayout.Children.Insert(0, elementIcon);
                 stackLayout.Children.Insert(1, elementName);
 
-                if(page is TelriTix.Mobile.Forms.Views.HomeDetailsPage)
+                if(page is HomeDetailsPage)
                     stackLayout.Children.Insert(2, favouriteButton);
 
                 return new ViewCell { View = stackLayout};

@@ -30,8 +30,7 @@ namespace TelriTix.Mobile.Forms.Extensions
                 return "";
 
             var resmgr = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
-            var value = resmgr.GetString(Text, _ci);
-            return value ?? resmgr.GetString(Text, _ci) ?? Text;
+            return resmgr.GetString(Text, _ci) ?? Text;
         }
     }
 }

@@ -49,7 +49,7 @@ namespace TelriTix.Mobile.Forms.ViewModels
             set => RaiseAndUpdate(ref _searchText, value);
         }
 
-        public ICommand ClearSearchCommand  => new Xamarin.Forms.Command(async () => await ClearSearch());
+        public ICommand ClearSearchCommand  => new Command(async () => await ClearSearch());
         public Command  FavouriteCommand    => new Command<string>(Favourite);
         public Command  RefreshCommand      => new Command(async () => await OnRefresh());
 

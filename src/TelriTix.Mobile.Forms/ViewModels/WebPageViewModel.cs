@@ -10,7 +10,7 @@ namespace TelriTix.Mobile.Forms.ViewModels
     public class WebPageViewModel : BasePageViewModel
     {
         private readonly ISettingsService _settingsService          = ServiceContainer.Resolve<ISettingsService>();
-        public readonly Toolbox.Portable.Services.IBaseUrl _baseUrlService = ServiceContainer.Resolve<IBaseUrl>();
+        public  readonly IBaseUrl         _baseUrlService           = ServiceContainer.Resolve<IBaseUrl>();
         private readonly string           favouriteIcon        = "fullheart.png";
         private readonly string           nonFavouriteIcon     = "heart.png";
         private          string           _favouriteIcon       = "heart.png";

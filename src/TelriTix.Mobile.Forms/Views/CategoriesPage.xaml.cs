@@ -45,7 +45,7 @@ namespace TelriTix.Mobile.Forms.Views
             
             if (ContentCategory != null)
             {
-                ContentcategoryBackGround.Source = Path.Combine(_imageSyncPath, ContentCategory.BackgroundImage.ToString());
+                ContentcategoryBackGround.Source = Path.Combine(_imageSyncPath, ContentCategory.BackgroundImage);
             }
         }
         protected override void OnAppearing()
@@ -91,7 +91,7 @@ namespace TelriTix.Mobile.Forms.Views
                 }
                 case "ExternalAppLink":
                 {
-                    var success = await ViewModel.LaunchApp(contentCategoryElement.Link, contentCategoryElement.AppLink);
+                    await ViewModel.LaunchApp(contentCategoryElement.Link, contentCategoryElement.AppLink);
                     return;
                 }
             }

@@ -103,7 +103,7 @@ namespace TelriTix.Mobile.Forms.Views
                 if (Application.Current.MainPage is NavigationPage navPage)
                 {
                     SetHeaderBarColor(navPage, contentCategory);
-                    Xamarin.Forms.Device.BeginInvokeOnMainThread(async () => { await navPage.PushAsync(page, animated); });
+                    Device.BeginInvokeOnMainThread(async () => { await navPage.PushAsync(page, animated); });
                 }
                 else if (Application.Current.MainPage is MasterDetailPage masterPage)
                 {
