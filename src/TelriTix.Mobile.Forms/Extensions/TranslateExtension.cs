@@ -20,7 +20,7 @@ namespace TelriTix.Mobile.Forms.Extensions
 
         public TranslateExtension()
         {
-            if (Device.RuntimePlatform == "iOS" || Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android)
                 _ci = ServiceContainer.Resolve<ILocalizeService>().GetCurrentCultureInfo();
         }
 

@@ -23,7 +23,7 @@ namespace TelriTix.Mobile.Common.Services.Impl
         /// <summary>
         /// extracts the zip file to the local path
         /// </summary>
-        /// <param name="ziplocation">the directory to extrac to</param>
+        /// <param name="ziplocation">the zip file, extracted into its own directory</param>
         /// <returns>true if the file could be extracted</returns>
         public bool Unzip(string ziplocation)
         {

@@ -9,7 +9,7 @@ namespace TelriTix.Mobile.Common.Services.Impl
 {
     public class SplashService : ISplashService // #57335 - 16-Nov-18: Display background images per country
     {
-        /// <summary>Returns the splash data from the SyncData')</summary>
+        /// <summary>Returns the splash data from the SyncData</summary>
         public Splash GetSplashDataAsync(string countryName)
         {
             var splash = ReadDataFromFile("Splash.json", Splash.Default);
