@@ -35,11 +35,11 @@ namespace TelriTix.Mobile.Forms.Converters
             {
                 var stackLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
 
-                var elementName = new Label { Margin = 20, FontAttributes = FontAttributes.Bold, FontSize = 15 , TextColor = (Color)Application.Current.Resources["BlackColor"] };
+                var personaName = new Label { Margin = 20, FontAttributes = FontAttributes.Bold, FontSize = 15 , TextColor = (Color)Application.Current.Resources["BlackColor"] };
 
-                stackLayout.Children.Insert(0, elementName);
+                stackLayout.Children.Insert(0, personaName);
 
-                elementName.SetBinding(Label.TextProperty, "PersonaName");
+                personaName.SetBinding(Label.TextProperty, "PersonaName");
 
                 stackLayout.SetBinding(VisualElement.BackgroundColorProperty, "BackgroundColor");
 
