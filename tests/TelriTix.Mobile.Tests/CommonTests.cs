@@ -77,7 +77,9 @@ namespace TelriTix.Mobile.Tests
             }
             Write("Splash.json", "old");
 
-            Assert.True(zipService.Unzip(Zip("a.zip", "Splash.json", "new")));
+            var zip = Zip("a.zip", "Splash.json", "new");
+            Assert.True(zipService.Unzip(zip));
+            File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Assert.True(zipService.Unzip(Zip("b.zip", "Images/x.png", "png")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(SyncData, "Splash.json")));
             Assert.Equal("png", File.ReadAllText(Path.Combine(SyncData, "Images", "x.png")));

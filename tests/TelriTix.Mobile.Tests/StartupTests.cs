@@ -1,6 +1,9 @@
 using System.IO;
+using System.Threading.Tasks;
 using Plugin.Connectivity;
 using TelriTix.Mobile.Common.Services.Impl;
+using TelriTix.Mobile.Common.Services.Interfaces;
+using Toolbox.Portable.Infrastructure;
 using TelriTix.Mobile.Forms.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -17,6 +20,7 @@ namespace TelriTix.Mobile.Tests
             var mainPage = Start<MainPage>();
             Until(() => Settings.DataUpdated && mainPage.IsEnabled);
             Assert.Empty(Settings.SyncTime);
+            Assert.False(Task.Run(() => ServiceContainer.Resolve<IFileDownloadService>().FileDownload(Server.SyncUrl)).Result);
             blocked.Delete();
 
             mainPage = Start<MainPage>();

@@ -22,6 +22,9 @@ namespace TelriTix.Mobile.Common.Services.Impl
         private String     LocalFilePath     { get; set; }
         private String     LocalSyncDataPath { get; set; }
 
+        // set once the completion handler has saved, unzipped and applied the download
+        private Boolean    Synced            { get; set; }
+
         private readonly IFileStorageService _fileStorageService = ToolboxLib.Resolve<IFileStorageService>(false);
         private readonly IFileZipService     _fileZipService     = ToolboxLib.Resolve<IFileZipService>(false);
         private readonly ILoggingService     _loggingService     = ToolboxLib.Resolve<ILoggingService>(false);
@@ -41,7 +44,7 @@ namespace TelriTix.Mobile.Common.Services.Impl
         /// asyncronously downloads a file from a url
         /// </summary>
         /// <param name="url">the url to GET from</param>
-        /// <returns>true if the file was successfully downloaded</returns>
+        /// <returns>true if the file was successfully downloaded, unzipped and applied</returns>
         public async Task<bool> FileDownload(string url)
         {
             try
@@ -50,13 +53,14 @@ namespace TelriTix.Mobile.Common.Services.Impl
 
                 webClient.DownloadDataCompleted += OnWebClientOnDownloadDataCompleted;
 
+                Synced = false;
                 var syncUrl = url;
                 if (!string.IsNullOrEmpty(_settingsService.SyncTime))
                 {
                     syncUrl = url + "/" + _settingsService.SyncTime;
                 }
                 await webClient.DownloadDataTaskAsync(new Uri(syncUrl));
-                return true;
+                return Synced;
             }
             catch (Exception ex)
             {
@@ -94,6 +98,7 @@ namespace TelriTix.Mobile.Common.Services.Impl
                 _settingsService.SyncTime = DateTime.UtcNow.ToString("O"); // UTC ISO 8601
                 
                 UpdateSplashData();
+                Synced = true;
             }
             catch (Exception ex)
             {

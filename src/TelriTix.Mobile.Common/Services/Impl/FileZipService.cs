@@ -32,7 +32,8 @@ namespace TelriTix.Mobile.Common.Services.Impl
                 // get the base directory where we'll extract the zip file to
                 var outputFolder = Path.GetDirectoryName(ziplocation);
 
-                ZipFile.OpenRead(ziplocation).ExtractToDirectory(outputFolder, true);
+                using (var archive = ZipFile.OpenRead(ziplocation))
+                    archive.ExtractToDirectory(outputFolder, true);
                 return true;
             }
             catch (System.Exception ex)
