@@ -26,6 +26,10 @@ namespace TelriTix.Mobile.Tests
             Assert.Equal(Color.FromHex("#3366CC"), Views<BoxView>(((ViewCell)menu.TemplatedItems[0]).View).Single().Color);
             OpenCategory(mainPage, "Travel Info");
             Assert.Equal(Color.FromHex("#FF8800"), ((NavigationPage)mainPage.Detail).BarBackgroundColor);
+            mainPage.IsPresented = true; // the drawer is open when the app goes to the background and comes back
+            Application.Current.MainPage = new ContentPage();
+            Application.Current.MainPage = mainPage;
+            Assert.True(mainPage.IsPresented);
 
             mainPage.FindByName<Button>("SettingsButton").SendClicked();
             Until(() => Detail<Page>() is SettingsPage settingsPage && !settingsPage.FindByName<ActivityIndicator>("ActivityIndicator").IsRunning);

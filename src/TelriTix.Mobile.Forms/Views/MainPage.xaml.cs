@@ -152,7 +152,7 @@ namespace TelriTix.Mobile.Forms.Views
                     var navStack = masterPage.Detail.Navigation.NavigationStack;
                     if (navStack != null && navStack.Count > 0)
                     {
-                        masterPage.Detail.Navigation.NavigationStack[0].Appearing -= DisposeHandler;
+                        navPage.Appearing -= DisposeHandler;
                     }
                 }
 
