@@ -3,8 +3,8 @@ using System.Threading.Tasks;
 using Plugin.Connectivity;
 using TelriTix.Mobile.Common.Services.Impl;
 using TelriTix.Mobile.Common.Services.Interfaces;
-using Toolbox.Portable.Infrastructure;
 using TelriTix.Mobile.Forms.Views;
+using Toolbox.Portable.Infrastructure;
 using Xamarin.Forms;
 using Xunit;
 
